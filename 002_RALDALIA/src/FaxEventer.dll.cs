@@ -226,7 +226,7 @@ namespace RALDALIA
 				{
 					// Both the parent and the folder itself must be found in the tree; if either
 					// lookup returns null, nothing is removed and no event fires.
-					IntPtr parent = FaxDllAPI.GetParent(pfolder);
+					IntPtr parent = this.GetParent(pfolder);
 					FaxFolder faxFolder = this.FindFolder(parent);
 					FaxFolder faxFolder2 = this.FindFolder(pfolder);
 					bool flag = faxFolder != null && faxFolder2 != null;
@@ -245,7 +245,7 @@ namespace RALDALIA
 			}
 			else
 			{
-				IntPtr parent2 = FaxDllAPI.GetParent(pfolder);
+				IntPtr parent2 = this.GetParent(pfolder);
 				FaxFolder faxFolder3 = this.FindFolder(parent2);
 				bool flag2 = faxFolder3 != null;
 				if (flag2)

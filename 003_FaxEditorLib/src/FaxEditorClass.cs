@@ -45,5 +45,11 @@ public class FaxEditorClass : _DFaxEditor, FaxEditor, _DFaxEditorEvents_Event
 
 	[MethodImpl(MethodImplOptions.PreserveSig | MethodImplOptions.InternalCall), DispId(14)]
 	public virtual extern int Test(int page, int resvd);
+
+	public virtual extern event _DFaxEditorEvents_OnReadyEventHandler OnReady;
+
+	public virtual extern event _DFaxEditorEvents_onFileReadyEventHandler onFileReady;
+
+	public virtual extern event _DFaxEditorEvents_onPageReadyEventHandler onPageReady;
 }
 }
