@@ -15,12 +15,15 @@ namespace Tests
     static class Spool
     {
         static readonly string Root = Path.Combine(Path.GetTempPath(), "fda-spool-" + Guid.NewGuid().ToString("N"));
+        public static readonly string Saved = Path.Combine(Root, "saved");
         static int m_count;
 
         static Spool()
         {
             Directory.CreateDirectory(Root);
+            Directory.CreateDirectory(Saved);
             Environment.SetEnvironmentVariable("FDA_SPOOL", Root);
+            Environment.SetEnvironmentVariable("FDA_SAVE", Saved);
         }
 
         public static string Sample
@@ -52,6 +55,13 @@ namespace Tests
             FaxDllAPI.Instance.NewServer(account);
             FaxDllAPI.Instance.FolderAdded -= handler;
             return (FolderServer)folders.Single(f => f.Type == FaxFolder.ETYPE.SERVER);
+        }
+
+        // The names of what the folder lists now.
+        public static List<string> List(FolderFile folder)
+        {
+            folder.List();
+            return folder.Files.Keys.ToList();
         }
 
         public static T Folder<T>(FolderServer server) where T : FaxFolder

@@ -4,6 +4,8 @@
 // (lines `name value`), `config` (lines `tag<TAB>name<TAB>value`), `users` (the ten USER_DATA
 // fields a line, TAB-separated) and, where there are any, `log`, `recvq/` and `archive/`.
 #include "../common.h"
+#include <ctime>
+#include <dirent.h>
 #include <fstream>
 #include <map>
 #include <mutex>
@@ -19,11 +21,22 @@
 enum { SERVERS = 13, SERVER = 14, INBOX = 15, OUTBOX = 16, SENT = 17, ARCHIVE = 19, USERS = 28, CONFIG = 29 };
 // The folder-change types FaxDllAPI.APIFolderChanged takes.
 enum { ADDED = 2, DELETED = 3 };
+// FaxFile.EACTION
+enum { CANCEL = 0x2, SUSPEND = 0x4, SUBMIT = 0x8, INTERRUPT = 0x10, SENDNOW = 0x20, RESEND = 0x40, CHOWN = 0x400,
+    DELETE = 0x10000, EXTRACT = 0x400000 };
+// FileSend.ESTATE
+enum { SUSPENDED = 1, PENDING, SLEEPING, BLOCKED, READY, ACTIVE, DONE, FAILED };
 
 typedef std::vector<std::string> Fields;
+// A fax file's or job's properties under the names FaxFile and its kinds read; `path` is its TIFF.
+typedef std::map<std::string, std::string> Props;
 
+// Pack = 1 on the managed side.
 #pragma pack(push, 1)
 struct Account { const char16_t* Host; int Port; const char16_t* UserName; const char16_t* Password; };
+struct SendDest { const char16_t *Number, *External, *Receiver; };
+struct SendOption { int MaxDials, MaxTries, KillTime, Notify, PageChop, Resolution; const char16_t *Modem, *TTS; };
+struct FONT_DATA { const char16_t* name; int size; };
 #pragma pack(pop)
 struct DLLEVENTS { void (*FolderChanged)(int type, void* folder); };
 struct SERVER_DATA { int Hardware, DiskUsage, PBXPort, IPPort, Plugin, Version; RESULT_STRING Ports, Status; };
@@ -37,6 +50,14 @@ struct Folder
     std::string caption;
     Folder* parent;
     Server* server;
+    std::vector<Props> listing;  // what FolderListFileW found last
+};
+
+// A handle FolderGetFileW hands out: a snapshot of the item, freed by FileFreeW.
+struct File
+{
+    Folder* folder;
+    Props props;
 };
 
 struct Server : Folder
@@ -44,11 +65,15 @@ struct Server : Folder
     std::string host, user;
     std::map<std::string, std::string> modems;  // port name -> state set by ServerControlModemW
     std::vector<Folder*> children;
+    std::vector<Props> outbox, sent;                 // the jobs, kept in memory
+    int next_job = 1;
+    std::map<std::string, std::pair<std::string, std::string>> owners;  // received file -> owner, display
 };
 
 static std::recursive_mutex g_lock;
 static Folder g_root = { SERVERS, "servers", nullptr, nullptr };
 static std::set<Folder*> g_folders = { &g_root };
+static std::set<File*> g_files;
 static std::vector<Server*> g_servers;
 static DLLEVENTS g_events;
 static std::string g_error;
@@ -569,4 +594,421 @@ extern "C" int ServerUpgradeVoiceW(void* p, const char16_t** voicefile, const in
     }
     std::ofstream(utf8(resultfile)) << result;
     return 1;
+}
+
+static std::string temp_dir()
+{
+    return env_or("TMPDIR", "/tmp");
+}
+
+static std::string when(time_t t)
+{
+    char text[32];
+    strftime(text, sizeof text, "%Y-%m-%d %H:%M:%S", localtime(&t));
+    return text;
+}
+
+// The page count of a TIFF, by Debian's tiffinfo; 0 when it is not a TIFF that can be read.
+static int tiff_pages(const std::string& path)
+{
+    std::string out;
+    if (file_size(path) < 0 || run({ "tiffinfo", path }, &out) != 0)
+        return 0;
+    int pages = 0;
+    for (size_t at = 0; (at = out.find("TIFF Directory", at)) != std::string::npos; at++)
+        pages++;
+    return pages;
+}
+
+static Fields file_names(const std::string& path)
+{
+    Fields names;
+    if (DIR* d = opendir(path.c_str()))
+    {
+        while (dirent* e = readdir(d))
+        {
+            if (file_size(path + "/" + e->d_name) >= 0)
+                names.push_back(e->d_name);
+        }
+        closedir(d);
+    }
+    std::sort(names.begin(), names.end());
+    return names;
+}
+
+// A user's Gecos from `users`, or the name where there is none.
+static std::string display(Server* s, const std::string& name)
+{
+    std::vector<Fields> users;
+    read_lines(dir(s) + "/users", users);
+    for (Fields& u : users)
+    {
+        u.resize(10);
+        if (u[3] == name && !u[6].empty())
+            return u[6];
+    }
+    return name;
+}
+
+static int action_of(int type, const Props& item)
+{
+    if (type == INBOX)
+        return CHOWN | EXTRACT | DELETE;
+    if (type == ARCHIVE)
+        return EXTRACT | DELETE;
+    if (type == SENT)
+        return RESEND | EXTRACT | DELETE;
+    int state = atoi(item.at("state").c_str());
+    if (state == SUSPENDED)
+        return SUBMIT | CANCEL | DELETE | EXTRACT;
+    if (state == ACTIVE)
+        return INTERRUPT | EXTRACT;
+    return SUSPEND | SENDNOW | CANCEL | EXTRACT;
+}
+
+// The folder's items as they are now: the TIFFs in recvq/, the files in archive/, or the jobs.
+static std::vector<Props> items(Folder* f)
+{
+    Server* s = f->server;
+    std::vector<Props> list = f->type == OUTBOX ? s->outbox : f->type == SENT ? s->sent : std::vector<Props>();
+    std::string from = dir(s) + (f->type == INBOX ? "/recvq/" : "/archive/");
+    for (const std::string& name : f->type == INBOX || f->type == ARCHIVE ? file_names(from) : Fields())
+    {
+        std::string ext = name.substr(name.find_last_of('.') + 1);
+        if (f->type == INBOX && ext != "tif" && ext != "tiff")
+            continue;
+        struct stat st;
+        stat((from + name).c_str(), &st);
+        Props item = { { "id", name }, { "filename", name }, { "filesize", std::to_string(st.st_size) }, { "path", from + name } };
+        if (f->type == ARCHIVE)
+            item["modifytime"] = when(st.st_mtime);
+        else
+            item.insert({ { "pages", std::to_string(tiff_pages(from + name)) }, { "recvtime", when(st.st_mtime) },
+                { "owner", s->owners[name].first }, { "ownerdisplay", s->owners[name].second } });
+        list.push_back(item);
+    }
+    for (Props& item : list)
+        item["action"] = std::to_string(action_of(f->type, item));
+    return list;
+}
+
+// Finds the items that the handles name in folder f, as they are now, and checks that each
+// allows the action need.
+static bool resolve(Folder* f, void** files, int count, int need, std::vector<Props>& found)
+{
+    std::vector<Props> now = items(f);
+    for (int i = 0; i < count; i++)
+    {
+        File* file = (File*)files[i];
+        if (!g_files.count(file) || file->folder != f)
+            return fail("Not a file of this folder");
+        std::string id = file->props["id"];
+        auto it = std::find_if(now.begin(), now.end(), [&](const Props& p) { return p.at("id") == id; });
+        if (it == now.end())
+            return fail("File " + id + " is gone");
+        if (!(atoi((*it)["action"].c_str()) & need))
+            return fail("File " + id + " does not allow that in its state");
+        found.push_back(*it);
+    }
+    return true;
+}
+
+static Props* find_job(std::vector<Props>& jobs, const std::string& id)
+{
+    for (Props& job : jobs)
+    {
+        if (job["id"] == id)
+            return &job;
+    }
+    return nullptr;
+}
+
+// Puts a new READY job for the destination and options in job into the outbox; gives its id.
+static std::string new_job(Server* s, Props job)
+{
+    std::string id = std::to_string(s->next_job++);
+    time_t now = time(nullptr);
+    job["id"] = job["jobid"] = id;
+    job["state"] = std::to_string(READY);
+    job["status"] = "Waiting to send";
+    job["sendtime"] = std::to_string(job["tts"].empty() ? now : atoll(job["tts"].c_str()));
+    job["killtime"] = std::to_string(now + atoi(job["lifetime"].c_str()));
+    job["owner"] = job["sender"] = s->user;
+    job["ownerdisplay"] = display(s, s->user);
+    job["npages"] = job["ndials"] = job["ntries"] = job["totdials"] = job["tottries"] = "0";
+    s->outbox.push_back(job);
+    return id;
+}
+
+// Gives the job its final state and moves it from the outbox to sent.
+static void finish(Server* s, const std::string& id, int state, const std::string& status)
+{
+    for (size_t i = 0; i < s->outbox.size(); i++)
+    {
+        if (s->outbox[i]["id"] != id)
+            continue;
+        s->outbox[i]["state"] = std::to_string(state);
+        s->outbox[i]["status"] = status;
+        s->sent.push_back(s->outbox[i]);
+        s->outbox.erase(s->outbox.begin() + i);
+        return;
+    }
+}
+
+extern "C" void FolderListFileW(void* p, void** files)
+{
+    LOCK;
+    Folder* f = folder(p);
+    *files = nullptr;
+    if (f && f->server)
+    {
+        f->listing = items(f);
+        *files = &f->listing;
+    }
+}
+
+extern "C" int FolderGetFileCountW(void* p, void* files)
+{
+    LOCK;
+    Folder* f = folder(p);
+    return f && files == &f->listing ? (int)f->listing.size() : 0;
+}
+
+extern "C" void FolderGetFileW(void* p, void* files, int idx, void** file)
+{
+    LOCK;
+    Folder* f = folder(p);
+    *file = nullptr;
+    if (f && files == &f->listing && idx >= 0 && idx < (int)f->listing.size())
+    {
+        File* handle = new File{ f, f->listing[idx] };
+        g_files.insert(handle);
+        *file = handle;
+    }
+}
+
+extern "C" void FileFreeW(void* p)
+{
+    LOCK;
+    if (g_files.erase((File*)p))
+        delete (File*)p;
+}
+
+static std::string property(void* p, const char16_t* name)
+{
+    File* file = (File*)p;
+    if (!g_files.count(file))
+        return "";
+    auto it = file->props.find(utf8(name));
+    return it == file->props.end() ? "" : it->second;
+}
+
+extern "C" void FileGetPropertyStrW(void* p, const char16_t* name, RESULT_STRING* result)
+{
+    LOCK;
+    put_result(result, property(p, name));
+}
+
+extern "C" void FileGetPropertyIntW(void* p, const char16_t* name, int* value)
+{
+    LOCK;
+    *value = atoi(property(p, name).c_str());
+}
+
+extern "C" void FileGetPropertyDoubleW(void* p, const char16_t* name, double* value)
+{
+    LOCK;
+    *value = atof(property(p, name).c_str());
+}
+
+// Checks the files of folder p against the action need, then hands each to apply.
+template <class Apply>
+static int for_files(void* p, int type, void** files, int count, int need, Apply apply)
+{
+    LOCK;
+    Folder* f = folder(p, type);
+    std::vector<Props> found;
+    if (!f || !f->server || f->type == SERVER || f->type == USERS || f->type == CONFIG)
+        return fail("Not a folder of fax files");
+    if (!resolve(f, files, count, need, found))
+        return 0;
+    for (Props& item : found)
+    {
+        if (!apply(f->server, f, item))
+            return 0;
+    }
+    return 1;
+}
+
+static int set_state(void* p, void** files, int count, int need, int state, const std::string& status)
+{
+    return for_files(p, OUTBOX, files, count, need, [&](Server* s, Folder*, Props& item) {
+        Props* job = find_job(s->outbox, item["id"]);
+        (*job)["state"] = std::to_string(state);
+        (*job)["status"] = status;
+        return true;
+    });
+}
+
+extern "C" int FolderSuspendFilesW(void* p, void** files, int count)
+{
+    return set_state(p, files, count, SUSPEND, SUSPENDED, "Suspended");
+}
+
+extern "C" int FolderResubmitFilesW(void* p, void** files, int count)
+{
+    return set_state(p, files, count, SUBMIT, READY, "Waiting to send");
+}
+
+// A modem takes the job; since nobody is dialled, it stays ACTIVE until interrupted or sent.
+extern "C" int FolderSendnowFilesW(void* p, void** files, int count)
+{
+    return set_state(p, files, count, SENDNOW, ACTIVE, "Sending");
+}
+
+extern "C" int FolderInterruptFilesW(void* p, void** files, int count)
+{
+    return set_state(p, files, count, INTERRUPT, SUSPENDED, "Interrupted");
+}
+
+extern "C" int FolderCancelFilesW(void* p, void** files, int count)
+{
+    return for_files(p, OUTBOX, files, count, CANCEL, [](Server* s, Folder*, Props& item) {
+        finish(s, item["id"], FAILED, "Cancelled by " + s->user);
+        return true;
+    });
+}
+
+extern "C" int ServerManulSendJobW(void* p, const char16_t* id)
+{
+    LOCK;
+    Server* s = server(p);
+    Props* job = s ? find_job(s->outbox, utf8(id)) : nullptr;
+    if (!job)
+        return fail("No job " + utf8(id) + " in the outbox");
+    Props& j = *job;
+    j["npages"] = j["totpages"];
+    j["ndials"] = j["totdials"] = std::to_string(atoi(j["ndials"].c_str()) + 1);
+    j["ntries"] = j["tottries"] = std::to_string(atoi(j["ntries"].c_str()) + 1);
+    finish(s, j["id"], DONE, "Sent");
+    return 1;
+}
+
+extern "C" int FolderDeleteFilesW(void* p, void** files, int count)
+{
+    return for_files(p, 0, files, count, DELETE, [](Server* s, Folder* f, Props& item) {
+        std::vector<Props>& jobs = f->type == OUTBOX ? s->outbox : s->sent;
+        if (f->type == INBOX || f->type == ARCHIVE)
+            return unlink(item["path"].c_str()) == 0 || fail("Can't delete " + item["path"]);
+        jobs.erase(jobs.begin() + (find_job(jobs, item["id"]) - &jobs[0]));
+        return true;
+    });
+}
+
+extern "C" int FolderSaveFilesW(void* p, void** files, int count, RESULT_STRING* result)
+{
+    std::string saved;
+    int ok = for_files(p, 0, files, count, EXTRACT, [&](Server*, Folder*, Props& item) {
+        std::string id = item["id"], to = env_or("FDA_SAVE", temp_dir().c_str()) + "/" + id;
+        if (id.size() < 4 || id.compare(id.size() - 4, 4, ".tif"))
+            to += ".tif";
+        saved += (saved.empty() ? "" : "\n") + to;
+        return copy_file(item["path"], to);
+    });
+    if (ok)
+        put_result(result, saved);
+    return ok;
+}
+
+extern "C" int FolderChownFilesW(void* p, void** files, int count, const char16_t** users, int usercount)
+{
+    return for_files(p, INBOX, files, count, CHOWN, [&](Server* s, Folder*, Props& item) {
+        std::string owner, shown;
+        for (int i = 0; i < usercount; i++)
+        {
+            owner += (i ? "," : "") + utf8(users[i]);
+            shown += (i ? "," : "") + display(s, utf8(users[i]));
+        }
+        s->owners[item["id"]] = { owner, shown };
+        return true;
+    });
+}
+
+extern "C" int FolderResendFilesW(void* p, void** files, int count, RESULT_STRING* result)
+{
+    std::string ids;
+    int ok = for_files(p, SENT, files, count, RESEND, [&](Server* s, Folder*, Props& item) {
+        item.erase("tts");
+        ids += (ids.empty() ? "" : "\n") + new_job(s, item);
+        return true;
+    });
+    if (ok)
+        put_result(result, ids);
+    return ok;
+}
+
+// TTS, when given, is the time to send as seconds since 1970 UTC.
+extern "C" int ServerSendFaxW(void* p, const char16_t* tiff, const SendDest* dests, int count, SendOption option, RESULT_STRING* result)
+{
+    LOCK;
+    Server* s = server(p);
+    std::string path = utf8(tiff), ids;
+    int pages = tiff_pages(path);
+    if (!s)
+        return fail("Not a fax server");
+    if (pages == 0)
+        return fail("Can't read the TIFF " + path);
+    if (count <= 0)
+        return fail("No destination");
+    for (int i = 0; i < count; i++)
+    {
+        Props job = { { "number", utf8(dests[i].Number) }, { "external", utf8(dests[i].External) },
+            { "receiver", utf8(dests[i].Receiver) }, { "maxdials", std::to_string(option.MaxDials) },
+            { "maxtries", std::to_string(option.MaxTries) }, { "notify", std::to_string(option.Notify) },
+            { "pageChop", std::to_string(option.PageChop) }, { "modem", utf8(option.Modem) }, { "tts", utf8(option.TTS) },
+            { "lifetime", std::to_string(option.KillTime) }, { "totpages", std::to_string(pages) }, { "path", path } };
+        ids += (i ? "\n" : "") + new_job(s, job);
+    }
+    put_result(result, ids);
+    return 1;
+}
+
+// Stands in for the fax printer, a renderer: it takes TIFF attachments only and joins their pages,
+// in order, into one new TIFF. is196 (fine resolution) and isrotate are taken and not applied.
+extern "C" int PrintAttachW(const char16_t** files, int count, int is196, int isrotate, RESULT_STRING* result, int* pages)
+{
+    LOCK;
+    std::string out = temp_dir() + "/attachXXXXXX.tif", text;
+    Fields args = { "tiffcp" };
+    for (int i = 0; i < count; i++)
+    {
+        args.push_back(utf8(files[i]));
+        if (!tiff_pages(args.back()))
+            return fail("Not a TIFF that can be read: " + args.back());
+    }
+    int fd = mkstemps(&out[0], 4);
+    if (fd < 0)
+        return fail("Can't make " + out);
+    close(fd);
+    args.push_back(out);
+    if (run(args, &text) != 0)
+        return fail("tiffcp: " + text);
+    *pages = tiff_pages(out);
+    put_result(result, out);
+    return 1;
+}
+
+// Stands in for stamping, a renderer: it draws nothing, and keeps the text with its position and
+// font in the ImageDescription tag of that page (counted from 0).
+extern "C" int TIFWriteTextW(const char16_t* tiff, const char16_t* text, int page, int posx, int posy, FONT_DATA font)
+{
+    LOCK;
+    std::string path = utf8(tiff), out;
+    int pages = tiff_pages(path);
+    if (pages == 0)
+        return fail("Can't read the TIFF " + path);
+    if (page < 0 || page >= pages)
+        return fail("No page " + std::to_string(page) + " in " + path);
+    std::string stamp = std::to_string(posx) + "," + std::to_string(posy) + " " + utf8(font.name) + " " + std::to_string(font.size) + ": " + utf8(text);
+    return run({ "tiffset", "-d", std::to_string(page), "-s", "ImageDescription", stamp, path }, &out) == 0 || fail("tiffset: " + out);
 }
