@@ -25,6 +25,22 @@ namespace Tests
             return port;
         }
 
+        // Runs test with the records that event gets while it runs.
+        static void Watch(Action<FaxEvent.FaxEventHandler> add, Action<FaxEvent.FaxEventHandler> remove, Action<BlockingCollection<FaxEvent.FaxEventArgs>> test)
+        {
+            BlockingCollection<FaxEvent.FaxEventArgs> queue = new BlockingCollection<FaxEvent.FaxEventArgs>();
+            FaxEvent.FaxEventHandler handler = (s, e) => queue.Add(e);
+            add(handler);
+            try
+            {
+                test(queue);
+            }
+            finally
+            {
+                remove(handler);
+            }
+        }
+
         static T Next<T>(BlockingCollection<FaxEvent.FaxEventArgs> queue, FaxEvent.ETYPE type)
         {
             FaxEvent.FaxEventArgs e;
@@ -59,10 +75,7 @@ namespace Tests
         [Fact]
         public void TcpListenerDeliversRecordsAndTakesCommands()
         {
-            BlockingCollection<FaxEvent.FaxEventArgs> queue = new BlockingCollection<FaxEvent.FaxEventArgs>();
-            FaxEvent.FaxEventHandler handler = (s, e) => queue.Add(e);
-            events.Received += handler;
-            try
+            Watch(h => events.Received += h, h => events.Received -= h, queue =>
             {
                 int port = FreePort();
                 FaxEvent.SERIAL_PARAM param = new FaxEvent.SERIAL_PARAM();
@@ -104,20 +117,13 @@ namespace Tests
                 Assert.False(events.Stop(FaxEvent.EMETHOD.TCP, port));
                 Assert.False(events.Start((FaxEvent.EMETHOD)7, port, ref param));
                 Assert.Equal("不支持的网络协议", events.LastError());
-            }
-            finally
-            {
-                events.Received -= handler;
-            }
+            });
         }
 
         [Fact]
         public void UdpListenerReceivesDatagramsAndAnswersTheirSender()
         {
-            BlockingCollection<FaxEvent.FaxEventArgs> queue = new BlockingCollection<FaxEvent.FaxEventArgs>();
-            FaxEvent.FaxEventHandler handler = (s, e) => queue.Add(e);
-            events.Received += handler;
-            try
+            Watch(h => events.Received += h, h => events.Received -= h, queue =>
             {
                 int port = FreePort();
                 FaxEvent.SERIAL_PARAM param = new FaxEvent.SERIAL_PARAM();
@@ -135,20 +141,13 @@ namespace Tests
                     Assert.Equal("os stat\n", Encoding.UTF8.GetString(server.Receive(ref from)));
                 }
                 Assert.True(events.Stop(FaxEvent.EMETHOD.UDP, port));
-            }
-            finally
-            {
-                events.Received -= handler;
-            }
+            });
         }
 
         [Fact]
         public void FinderReportsEachServerThatAnswers()
         {
-            BlockingCollection<FaxEvent.FaxEventArgs> queue = new BlockingCollection<FaxEvent.FaxEventArgs>();
-            FaxEvent.FaxEventHandler handler = (s, e) => queue.Add(e);
-            events.FaxFinder += handler;
-            try
+            Watch(h => events.FaxFinder += h, h => events.FaxFinder -= h, queue =>
             {
                 using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 {
@@ -164,20 +163,13 @@ namespace Tests
                     Assert.Equal(new object[] { "127.0.0.1", port, "faxhost", 4557 }, new object[] { found.from, found.port, found.findhost, found.findport });
                     Assert.Equal((int)FaxEvent.EFINDER.STOP, Next<FaxEvent.LISTENERMG_DATA>(queue, FaxEvent.ETYPE.LISTENER).itype);
                 }
-            }
-            finally
-            {
-                events.FaxFinder -= handler;
-            }
+            });
         }
 
         [Fact]
         public void SetupReportsTheServersAnswerOrItsSilence()
         {
-            BlockingCollection<FaxEvent.FaxEventArgs> queue = new BlockingCollection<FaxEvent.FaxEventArgs>();
-            FaxEvent.FaxEventHandler handler = (s, e) => queue.Add(e);
-            events.FaxSetup += handler;
-            try
+            Watch(h => events.FaxSetup += h, h => events.FaxSetup -= h, queue =>
             {
                 using (UdpClient server = new UdpClient(new IPEndPoint(IPAddress.Loopback, 0)))
                 {
@@ -198,11 +190,7 @@ namespace Tests
                     Assert.Equal(FaxEvent.ESETUP.FAILED, Next<FaxEvent.SETUP_DATA>(queue, FaxEvent.ETYPE.SETUP).istate);
                     Assert.Equal(FaxEvent.ESETUP.STOP, Next<FaxEvent.SETUP_DATA>(queue, FaxEvent.ETYPE.SETUP).istate);
                 }
-            }
-            finally
-            {
-                events.FaxSetup -= handler;
-            }
+            });
         }
     }
 }

@@ -415,13 +415,17 @@ extern "C" int ConfigSaveW(void* p, const char16_t** scopes, const char16_t** na
     return write_lines(dir(f->server) + "/config", lines) || fail("Can't write the settings of " + f->server->host);
 }
 
-static bool read_users(Folder* f, std::vector<Fields>& users)
+// The users folder p with its users; null, and the error set, when either can't be had.
+static Folder* read_users(void* p, std::vector<Fields>& users)
 {
+    Folder* f = folder(p, USERS);
+    if (!f)
+        return fail("Not a users folder"), nullptr;
     if (!read_lines(dir(f->server) + "/users", users))
-        return fail("Can't read the users of " + f->server->host);
+        return fail("Can't read the users of " + f->server->host), nullptr;
     for (Fields& u : users)
         u.resize(10);
-    return true;
+    return f;
 }
 
 static Fields user_fields(const USER_DATA* d, int uid)
@@ -440,11 +444,9 @@ static int save_users(Folder* f, const std::vector<Fields>& users)
 extern "C" int UserListW(void* p, void (*callback)(USER_DATA*))
 {
     LOCK;
-    Folder* f = folder(p, USERS);
     std::vector<Fields> users;
+    Folder* f = read_users(p, users);
     if (!f)
-        return fail("Not a users folder");
-    if (!read_users(f, users))
         return 0;
     for (const Fields& u : users)
     {
@@ -461,11 +463,9 @@ extern "C" int UserListW(void* p, void (*callback)(USER_DATA*))
 extern "C" int UserAddW(void* p, USER_DATA* data)
 {
     LOCK;
-    Folder* f = folder(p, USERS);
     std::vector<Fields> users;
+    Folder* f = read_users(p, users);
     if (!f)
-        return fail("Not a users folder");
-    if (!read_users(f, users))
         return 0;
     std::set<int> uids;
     for (const Fields& u : users)
@@ -493,11 +493,9 @@ extern "C" int UserAddW(void* p, USER_DATA* data)
 static int change_user(void* p, int uid, const USER_DATA* data)
 {
     LOCK;
-    Folder* f = folder(p, USERS);
     std::vector<Fields> users;
+    Folder* f = read_users(p, users);
     if (!f)
-        return fail("Not a users folder");
-    if (!read_users(f, users))
         return 0;
     for (size_t i = 0; i < users.size(); i++)
     {
