@@ -1,6 +1,6 @@
-// Helpers shared by the stand-ins for FDALib.dll and FaxEventu.dll: UTF-16 text as the managed
-// side marshals it (CharSet.Unicode), the RESULT_STRING buffer it hands in, and settings read from
-// the environment.
+// Part of the stand-ins for FDALib.dll and FaxEventu.dll: the helpers they share. UTF-16 text as
+// the managed side marshals it (CharSet.Unicode), the RESULT_STRING buffer it hands in, lines of
+// fields, and settings read from the environment.
 #pragma once
 #include <algorithm>
 #include <codecvt>
@@ -8,6 +8,7 @@
 #include <cstring>
 #include <locale>
 #include <string>
+#include <vector>
 
 typedef std::u16string ustr;
 
@@ -47,6 +48,20 @@ inline void put_result(RESULT_STRING* r, const std::string& text)
     size_t n = std::min((size_t)r->size - 1, s.size());
     std::copy(s.begin(), s.begin() + n, r->buffer);
     r->buffer[n] = 0;
+}
+
+// The fields of a line, without its CR or LF.
+inline std::vector<std::string> split(const std::string& line, char by = '\t')
+{
+    std::vector<std::string> fields(1);
+    for (char c : line)
+    {
+        if (c == by)
+            fields.emplace_back();
+        else if (c != '\r' && c != '\n')
+            fields.back() += c;
+    }
+    return fields;
 }
 
 inline std::string env_or(const char* name, const char* fallback)

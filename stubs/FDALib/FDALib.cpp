@@ -124,19 +124,6 @@ static std::string base_name(const std::string& path)
     return path.substr(path.find_last_of('/') + 1);
 }
 
-static Fields split(const std::string& line, char by)
-{
-    Fields fields(1);
-    for (char c : line)
-    {
-        if (c == by)
-            fields.emplace_back();
-        else if (c != '\r')
-            fields.back() += c;
-    }
-    return fields;
-}
-
 static bool read_lines(const std::string& path, std::vector<Fields>& lines, char by = '\t')
 {
     std::ifstream in(path);

@@ -87,19 +87,6 @@ static std::string ip(const sockaddr_in& a)
     return text;
 }
 
-static std::vector<std::string> split(const std::string& line)
-{
-    std::vector<std::string> fields(1);
-    for (char c : line)
-    {
-        if (c == '\t')
-            fields.emplace_back();
-        else if (c != '\r' && c != '\n')
-            fields.back() += c;
-    }
-    return fields;
-}
-
 // Lays out a record as FaxEvent declares it (Pack = 1, UTF-16 strings) and hands it to cb; the
 // record and its strings live until cb returns.
 static void emit(Callback cb, int type, const std::vector<std::string>& values, const std::string& from, int port)
