@@ -12,19 +12,13 @@ namespace Tests
     public class FdaCollection { }
 
     // Gives each test its own copy of the sample server folder and connects to it as a client does.
+    // The stand-in's defaults are used: the spool folder in the current folder, saves to the temp folder.
     static class Spool
     {
-        static readonly string Root = Path.Combine(Path.GetTempPath(), "fda-spool-" + Guid.NewGuid().ToString("N"));
-        public static readonly string Saved = Path.Combine(Root, "saved");
+        static readonly string Root = Path.GetFullPath("spool");
+        public static readonly string Saved = Path.GetTempPath();
+        static readonly string m_run = Guid.NewGuid().ToString("N");
         static int m_count;
-
-        static Spool()
-        {
-            Directory.CreateDirectory(Root);
-            Directory.CreateDirectory(Saved);
-            Environment.SetEnvironmentVariable("FDA_SPOOL", Root);
-            Environment.SetEnvironmentVariable("FDA_SAVE", Saved);
-        }
 
         public static string Sample
         {
@@ -38,7 +32,7 @@ namespace Tests
 
         public static FolderServer Connect(List<FaxFolder> added = null)
         {
-            string host = "server" + (++m_count);
+            string host = "server" + (++m_count) + "-" + m_run;
             string to = Path.Combine(Root, host);
             foreach (string dir in Directory.GetDirectories(Sample, "*", SearchOption.AllDirectories))
                 Directory.CreateDirectory(dir.Replace(Sample, to));
