@@ -235,15 +235,20 @@ extern "C" void APISetCallBackW(DLLEVENTS events)
     g_events = events;
 }
 
+// Whether FDA_SPOOL holds a server folder for host; the error says why not.
+static bool known_host(const std::string& host)
+{
+    if (host.empty() || host.find('/') != std::string::npos || !is_dir(spool() + "/" + host))
+        return fail("Fax server " + host + " not found in " + spool());
+    return true;
+}
+
 extern "C" void* APIAddServerW(Account account)
 {
     LOCK;
     std::string host = utf8(account.Host);
-    if (host.empty() || host.find('/') != std::string::npos || !is_dir(spool() + "/" + host))
-    {
-        fail("Fax server " + host + " not found in " + spool());
+    if (!known_host(host))
         return nullptr;
-    }
     Server* s = new Server();
     *(Folder*)s = { SERVER, host, &g_root, s };
     s->host = host;
@@ -363,8 +368,8 @@ extern "C" int ServerSetAccountW(void* p, Account account)
     std::string host = utf8(account.Host);
     if (!s)
         return fail("Not a fax server");
-    if (host.empty() || host.find('/') != std::string::npos || !is_dir(spool() + "/" + host))
-        return fail("Fax server " + host + " not found in " + spool());
+    if (!known_host(host))
+        return 0;
     s->host = s->caption = host;
     s->user = utf8(account.UserName);
     s->modems.clear();
