@@ -114,6 +114,10 @@ namespace Tests
             Assert.Equal(new[] { "13900000000:advertising", "110:spam" }, config.Reject.Select(r => r.ToString()));
             Assert.Equal("udp:127.0.0.1:4601", config.EventOutput.Single().ToString());
             Assert.Equal(2, config.ModemGroup.Count);
+
+            Directory.Delete(Spool.Dir((FolderServer)config.Parent), true);
+            Assert.False(config.Save());
+            Assert.Contains("Can't write the settings", FaxDllAPI.GetLastError());
         }
 
         static FolderUser.USER_DATA User(FolderUser.EUTYPE type, int uid, int gid, string name, string gecos)

@@ -55,7 +55,7 @@ namespace RALDALIA
             }
             else if (name == "recvctrls")
             {
-                words = value.Split(':');
+                words = value.Split(new char[] { ':' }, 3);
                 for (i = 0; i < recvctrlssub.Length; i++)
                 {
                     if (words[1] == recvctrlssub[i])
@@ -192,7 +192,7 @@ namespace RALDALIA
                         {
                             keys[k] = "g";
                             names[k] = "recvctrls_" + j;
-                            string[] words = ((string)array[u]).Split(':');
+                            string[] words = ((string)array[u]).Split(new char[] { ':' }, 2);
                             values[k] = words[0] + ":" + recvctrlssub[t] + ":" + words[1];
                             k++;
                             j++;
@@ -216,8 +216,7 @@ namespace RALDALIA
                     k++;
                 }
             }
-            ConfigSaveW(this.PtrFolder, keys, names, values, keys.Length);
-            return true;
+            return ConfigSaveW(this.PtrFolder, keys, names, values, keys.Length);
         }
 
         internal static void ParseLine(string line, char split, out string key, out string value)
@@ -387,7 +386,7 @@ namespace RALDALIA
        "(GMT-06:00)中部时间（美国和加拿大)；中美洲，墨西哥城",
        "(GMT-05:00)东部时间（美国和加拿大)；波哥达，利马",
        "(GMT-04:00)大西洋时间（加拿大)；加拉加斯，圣地亚哥",
-       "540 (GMT-03:00)巴西利亚，布宜诺斯艾利斯，乔治敦，格陵兰",
+       "(GMT-03:00)巴西利亚，布宜诺斯艾利斯，乔治敦，格陵兰",
        "(GMT-02:00)中大西洋",
        "(GMT-01:00)佛得角群岛，亚速尔群岛",
        "(GMT)格林威治平时；都柏林，爱丁堡，伦敦，里斯本", 

@@ -23,6 +23,7 @@ namespace RALDALIA
             : base(parent, ptrFolder, type)
         {
             m_Files = new Dictionary<string, FaxFile>();
+            Caption = caption;
         }
        public Dictionary<String, FaxFile> Files
        {

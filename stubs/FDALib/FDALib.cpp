@@ -256,11 +256,9 @@ extern "C" void* APIAddServerW(Account account)
     g_servers.push_back(s);
     g_folders.insert(s);
     changed(ADDED, s);
-    static const std::pair<int, const char*> kinds[] = { { INBOX, "收件箱" }, { OUTBOX, "发件箱" }, { SENT, "已完成" },
-        { ARCHIVE, "传真档案" }, { USERS, "用户管理" }, { CONFIG, "参数配置" } };
-    for (const auto& kind : kinds)
+    for (int kind : { INBOX, OUTBOX, SENT, ARCHIVE, USERS, CONFIG })
     {
-        Folder* f = new Folder{ kind.first, kind.second, s, s };
+        Folder* f = new Folder{ kind, "", s, s };
         s->children.push_back(f);
         g_folders.insert(f);
         changed(ADDED, f);
