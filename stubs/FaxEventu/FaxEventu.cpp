@@ -1,5 +1,5 @@
 // Stand-in for FaxEventu.dll, the fax server's event library, which can't be had here. It keeps
-// the functions FaxEvent (002_RALDALIA/src/FaxEvent.cs) declares and talks to this machine alone:
+// the functions FaxEvent (RALDALIA/src/FaxEvent.cs) declares and talks to this machine alone:
 // every socket binds and sends to FAXEVENT_ADDR (default 127.0.0.1), never a broadcast. The fax
 // server is whatever program connects there; it sends one record a line, TAB-separated: the ETYPE
 // name, then the values of that type's struct in declared order, leaving out from and port.
