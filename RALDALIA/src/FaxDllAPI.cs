@@ -8,7 +8,6 @@
  */
 using System;
 using System.Runtime.InteropServices;
-using System.Threading;
 
 namespace RALDALIA
 {
@@ -85,8 +84,7 @@ namespace RALDALIA
 			{
 				// Initialisation runs only while _instance is null, so APIInitW and callback
 				// registration happen once, and every later read returns the same object.
-				bool flag = FaxDllAPI._instance == null;
-				if (flag)
+				if (FaxDllAPI._instance == null)
 				{
 					// The pointer returned by APIInitW becomes the folder pointer of this root,
 					// which sits at the top of the server tree.
@@ -107,8 +105,7 @@ namespace RALDALIA
 			// Unlike AddChild, the wrapper built here is neither added to Children nor asked for
 			// its status; the caller receives it as it is.
 			IntPtr ptr = FaxDllAPI.APIAddServerW(account);
-			FolderServer folderServer = new FolderServer(this, ptr);
-			return folderServer;
+			return new FolderServer(this, ptr);
 		}
 
 		public override FaxFolder AddChild(IntPtr pfolder)
@@ -123,22 +120,16 @@ namespace RALDALIA
 
 		public string PrintAttach(string[] attachments, bool is196, bool isrotate, ref int pages)
 		{
-			FaxObject.RESULT_STRING result_STRING = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_FILENAME);
+			FaxObject.RESULT_STRING result = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_FILENAME);
 			// The count passed is attachments.Length, so a null array throws before the native
 			// call is made; pages is filled in by the native side.
-			bool flag = FaxDllAPI.PrintAttachW(attachments, attachments.Length, is196, isrotate, ref result_STRING, ref pages);
-			string result;
-			if (flag)
+			if (FaxDllAPI.PrintAttachW(attachments, attachments.Length, is196, isrotate, ref result, ref pages))
 			{
-				result = result_STRING.buffer;
+				return result.buffer;
 			}
-			else
-			{
-				// A failed print yields an empty string rather than a partial buffer, so callers
-				// test for empty and can then read GetLastError.
-				result = "";
-			}
-			return result;
+			// A failed print yields an empty string rather than a partial buffer, so callers
+			// test for empty and can then read GetLastError.
+			return "";
 		}
 
 		public bool TIFWriteText(string tiffile, string text, int page, int posx, int posy, FaxDllAPI.FONT_DATA font)
@@ -149,118 +140,54 @@ namespace RALDALIA
 		public static string GetLastError()
 		{
 			// Static, so it can be called without going through Instance.
-			FaxObject.RESULT_STRING result_STRING = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_RESULT);
-			FaxDllAPI.APIGetLastErrorW(ref result_STRING);
-			return result_STRING.buffer;
+			FaxObject.RESULT_STRING result = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_RESULT);
+			FaxDllAPI.APIGetLastErrorW(ref result);
+			return result.buffer;
 		}
 
-		private EventHandler folderAdded;
+		public event EventHandler FolderAdded;
 
-		private EventHandler folderDeleted;
-
-		public event EventHandler FolderAdded
-		{
-			add
-			{
-				EventHandler eventHandler = this.folderAdded;
-				EventHandler eventHandler2;
-				// Lock-free subscribe: the combined list is stored only if the field still holds
-				// the value read, otherwise the loop retries with the newer value.
-				do
-				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.folderAdded, value2, eventHandler2);
-				}
-				while (eventHandler != eventHandler2);
-			}
-			remove
-			{
-				EventHandler eventHandler = this.folderAdded;
-				EventHandler eventHandler2;
-				do
-				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.folderAdded, value2, eventHandler2);
-				}
-				while (eventHandler != eventHandler2);
-			}
-		}
-
-		public event EventHandler FolderDeleted
-		{
-			add
-			{
-				EventHandler eventHandler = this.folderDeleted;
-				EventHandler eventHandler2;
-				do
-				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Combine(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.folderDeleted, value2, eventHandler2);
-				}
-				while (eventHandler != eventHandler2);
-			}
-			remove
-			{
-				EventHandler eventHandler = this.folderDeleted;
-				EventHandler eventHandler2;
-				do
-				{
-					eventHandler2 = eventHandler;
-					EventHandler value2 = (EventHandler)Delegate.Remove(eventHandler2, value);
-					eventHandler = Interlocked.CompareExchange<EventHandler>(ref this.folderDeleted, value2, eventHandler2);
-				}
-				while (eventHandler != eventHandler2);
-			}
-		}
+		public event EventHandler FolderDeleted;
 
 		private void APIFolderChanged(int type, IntPtr pfolder)
 		{
-			int num = type;
 			// Type 2 adds a folder, type 3 deletes one, and any other value is ignored.
-			if (num != 2)
+			if (type != 2)
 			{
-				if (num == 3)
+				if (type == 3)
 				{
 					// Both the parent and the folder itself must be found in the tree; if either
 					// lookup returns null, nothing is removed and no event fires.
-					IntPtr parent = this.GetParent(pfolder);
-					FaxFolder faxFolder = this.FindFolder(parent);
-					FaxFolder faxFolder2 = this.FindFolder(pfolder);
-					bool flag = faxFolder != null && faxFolder2 != null;
-					if (flag)
+					FaxFolder parentFolder = this.FindFolder(this.GetParent(pfolder));
+					FaxFolder folder = this.FindFolder(pfolder);
+					if (parentFolder != null && folder != null)
 					{
-						faxFolder.Children.Remove(faxFolder2);
+						parentFolder.Children.Remove(folder);
 						// The handler is copied to a local first, so an unsubscribe between the
 						// null test and the call cannot leave it null.
-						EventHandler deletedHandler = this.folderDeleted;
+						EventHandler deletedHandler = this.FolderDeleted;
 						if (deletedHandler != null)
 						{
-							deletedHandler(faxFolder2, new EventArgs());
+							deletedHandler(folder, new EventArgs());
 						}
 					}
 				}
 			}
 			else
 			{
-				IntPtr parent2 = this.GetParent(pfolder);
-				FaxFolder faxFolder3 = this.FindFolder(parent2);
-				bool flag2 = faxFolder3 != null;
-				if (flag2)
+				FaxFolder parentFolder = this.FindFolder(this.GetParent(pfolder));
+				if (parentFolder != null)
 				{
 					// The parent's own AddChild builds the wrapper. For example, a pfolder whose
 					// parent is this root becomes a FolderServer, is appended and queried for
 					// status, and is then raised as the sender of FolderAdded.
-					FaxFolder faxFolder4 = faxFolder3.AddChild(pfolder);
-					bool flag3 = faxFolder4 != null;
-					if (flag3)
+					FaxFolder folder = parentFolder.AddChild(pfolder);
+					if (folder != null)
 					{
-						EventHandler addedHandler = this.folderAdded;
+						EventHandler addedHandler = this.FolderAdded;
 						if (addedHandler != null)
 						{
-							addedHandler(faxFolder4, new EventArgs());
+							addedHandler(folder, new EventArgs());
 						}
 					}
 				}
