@@ -43,25 +43,25 @@ namespace RALDALIA
 			public int size;
 		}
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "APIInitW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIInitW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr APIInitW(string printer);
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "APIClearW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIClearW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void APIClearW();
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "APIAddServerW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIAddServerW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr APIAddServerW(FolderServer.Account account);
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "APIGetLastErrorW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIGetLastErrorW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void APIGetLastErrorW(ref FaxObject.RESULT_STRING result);
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "PrintAttachW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "PrintAttachW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern bool PrintAttachW(string[] file, int count, bool is196, bool isrotate, ref FaxObject.RESULT_STRING result, ref int pages);
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "TIFWriteTextW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "TIFWriteTextW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern bool TIFWriteTextW(string tiffile, string text, int page, int posx, int posy, FaxDllAPI.FONT_DATA font);
 
-		[DllImport("FDALib.dll", CharSet = CharSet.Unicode, EntryPoint = "APISetCallBackW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APISetCallBackW", CallingConvention = CallingConvention.Cdecl)]
 		private static extern void APISetCallBackW(FaxDllAPI.DLLEVENTS events);
 
 		private FaxDllAPI(IntPtr ptrFolder) : base(null, ptrFolder, FaxFolder.ETYPE.SERVERS, "服务器列表")

@@ -288,16 +288,16 @@ namespace RALDALIA
 		///<summary>
 		///  无刷机接口
 		///</summary>
-		[DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+		[DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 		extern static bool StartEventW(EMETHOD proto, int port, ref SERIAL_PARAM param, DllEventReceived callback);
 
-		[DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+		[DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 		extern static bool StopEventW(EMETHOD proto, int port);
 
-		[DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+		[DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 		extern static bool StopAllW();
 
-		[DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+		[DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 		extern static bool ControlEventW(EMETHOD proto, int port, string param);
 
 		//构造函数
@@ -444,7 +444,7 @@ namespace RALDALIA
 		///<summary>
 		///  交互函数
 		///</summary>
-	    [DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+	    [DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 	    extern static bool StartFinderW(int port, int timer, DllEventReceived callback); 
 
 	  //触发事件
@@ -482,7 +482,7 @@ namespace RALDALIA
 			FaxFinder(this,new FaxEventArgs(MT, obj));
 	  }
 
-	  [DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+	  [DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 	  extern static void GetLastEventErrorW(ref RESULT_STRING error); 
 
 	  public string LastError()
@@ -494,7 +494,7 @@ namespace RALDALIA
 		return error.buffer.ToString();
 	  }
 
-	  [DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+	  [DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 	  extern static void SetNetworkResourceW(RES_NETWORK idx, string str);
 	  void InitResource()
 	  {
@@ -536,7 +536,7 @@ namespace RALDALIA
 		  public string dns1;
 		  public string dns2;
 	  }
-	  [DllImport("FaxEventu.dll", CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
+	  [DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]
 	  extern static bool StartSetupW(int port, string localid, ref SETUP_PARAM pData, DllEventReceived callback); 
 
 	  //触发事件

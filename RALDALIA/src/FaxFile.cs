@@ -93,16 +93,16 @@ namespace RALDALIA
 			private set;
 		}
 		
-		[DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void FileGetPropertyStrW(IntPtr pFile, string name, ref RESULT_STRING result);
 
-		[DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void FileGetPropertyIntW(IntPtr pFile, string name, out int value);
 
-		[DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void FileGetPropertyDoubleW(IntPtr pFile, string name, out double value);
 
-		[DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+		[DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
 		private static extern void FileFreeW(IntPtr pFile);
     }
 }

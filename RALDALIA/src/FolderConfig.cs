@@ -11,7 +11,7 @@ namespace RALDALIA
         Dictionary<string, ArrayList> m_multiparams;
         public FolderConfigPorts Ports;
 
-        [DllImport("FDALib.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         private static extern bool ConfigListW(IntPtr pconfig, CBConfigDataW cbfn);
 
         public FolderConfig(FolderServer parent, IntPtr ptrFolder)
@@ -122,7 +122,7 @@ namespace RALDALIA
             }
         }
 
-        [DllImport("FDALib.dll", CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+        [DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
         private static extern bool ConfigSaveW(IntPtr pconfig, string[] scopes, string[] names, string[] values, int count);
         public bool List()
         {

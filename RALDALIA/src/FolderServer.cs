@@ -86,19 +86,19 @@ namespace RALDALIA
             public RESULT_STRING Status;
         }
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerSetAccountW(IntPtr pServer, Account account);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerSendFaxW(IntPtr pServer, string tiffile, SendDest[] dests, int count, SendOption option, ref RESULT_STRING result);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerGetStatusW(IntPtr ptrServer, ref SERVER_DATA status);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerControlModemW(IntPtr ptrServer, string modem, int action);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerManulSendJobW(IntPtr ptrServer, string job);
 
         public enum EBACKUP
@@ -109,7 +109,7 @@ namespace RALDALIA
             LOG,
         }
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerBackupW(IntPtr pconfig, EBACKUP backuptype, string backupfile, string backupresult);
 
         public bool Backup(EBACKUP backuptype, string backupfile, string resultfile)
@@ -117,7 +117,7 @@ namespace RALDALIA
             return ServerBackupW(PtrFolder, backuptype, backupfile, resultfile);
         }
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerUpgradeW(IntPtr pconfig, string upgradefile, string upgraderesult);
 
         public bool Upgrade(string upgradefile, string resultfile)
@@ -125,7 +125,7 @@ namespace RALDALIA
             return ServerUpgradeW(PtrFolder, upgradefile, resultfile);
         }
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool ServerUpgradeVoiceW(IntPtr pconfig, string[] voicefile, int[] voicetype, string[] voiceport, int count, string upgraderesult);
 
         public bool Upgrade(string[] voicefile, int[] voicetype, string[] voiceport, string resulfile)

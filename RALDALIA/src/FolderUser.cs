@@ -16,16 +16,16 @@ namespace RALDALIA
 
         private delegate void CBUserListDataW(IntPtr data);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool UserListW(IntPtr puser, CBUserListDataW cbfn);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool UserDeleteW(IntPtr pFolder, int uid);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool UserModifyW(IntPtr pFolder, ref USER_DATA pData);
 
-        [DllImport("FDALib.dll", CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
+        [DllImport(DLL_FDA, CallingConvention = CallingConvention.Cdecl, CharSet = CharSet.Unicode)]
         private static extern bool UserAddW(IntPtr pFolder, ref USER_DATA pData);
 
         public Dictionary<int, USER_DATA> Users
