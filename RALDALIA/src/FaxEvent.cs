@@ -413,14 +413,12 @@ namespace RALDALIA
 		{
 		  // Each control command is a line of text ending in a newline, sent to the listener
 		  // chosen by method and port.
-		  string str="net enable\n";
-		  return ControlEventW(method, port, str);
+		  return ControlEventW(method, port, "net enable\n");
 		}
 		//网络不使能
 		public bool DisableNetwork(EMETHOD method, int port)
 		{
-		  string str="net disable\n";
-		  return ControlEventW(method, port, str);
+		  return ControlEventW(method, port, "net disable\n");
 		}
 		//ping测试
 		public bool PingNetwork(EMETHOD method, int port, string address)
@@ -430,14 +428,12 @@ namespace RALDALIA
 		  // as empty.
 		  if (address != null)
 		     address = address.Replace("\r", "").Replace("\n", "");
-		  string str="net ping " + address + "\n";
-		  return ControlEventW(method, port, str);
+		  return ControlEventW(method, port, "net ping " + address + "\n");
 		}
 		//操作系统统计
 		public bool StatOS(EMETHOD method, int port)
 		{
-		  string str="os stat\n";
-		  return ControlEventW(method, port, str);
+		  return ControlEventW(method, port, "os stat\n");
 		}
 
 
@@ -491,7 +487,7 @@ namespace RALDALIA
 		// returned as text.
 		RESULT_STRING error = new RESULT_STRING(MAX_RESULT);
 		GetLastEventErrorW(ref error);
-		return error.buffer.ToString();
+		return error.buffer;
 	  }
 
 	  [DllImport(DLL_EVENT, CharSet=CharSet.Unicode, CallingConvention=CallingConvention.Cdecl)]

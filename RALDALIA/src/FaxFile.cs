@@ -13,16 +13,16 @@ namespace RALDALIA
 		public FaxFile(IntPtr PtrFile)
 		{
             this.PtrFile = PtrFile;
-			string v_;
-			GetProperty("id", out v_);
-			ID = v_;
-			int v2;
-			GetProperty("action", out v2);
-			Action = v2;
-			GetProperty("owner", out v_);
-			OwnerUID = v_;
-			GetProperty("ownerdisplay", out v_);
-			Owner = v_;
+			string value;
+			GetProperty("id", out value);
+			ID = value;
+			int action;
+			GetProperty("action", out action);
+			Action = action;
+			GetProperty("owner", out value);
+			OwnerUID = value;
+			GetProperty("ownerdisplay", out value);
+			Owner = value;
 		}
 		
 		~FaxFile()

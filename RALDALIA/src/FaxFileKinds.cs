@@ -166,7 +166,7 @@ namespace RALDALIA
 
         public bool Receiving
         {
-            get { return this.m_Receiving == "正在接收" ? true : false; }
+            get { return this.m_Receiving == "正在接收"; }
         }
 
         public string CIDName

@@ -143,30 +143,30 @@ namespace RALDALIA
             string[] names;
             string[] values;
             keycnt = m_singleparams.Count;
-            foreach (KeyValuePair<string, ArrayList> kv2 in m_multiparams)
+            foreach (KeyValuePair<string, ArrayList> kv in m_multiparams)
             {
-                ArrayList array = kv2.Value;
+                ArrayList array = kv.Value;
                 keycnt += array.Count;
             }
             keys = new string[keycnt];
             names = new string[keycnt];
             values = new string[keycnt];
             k = 0;
-            foreach (KeyValuePair<string, string> kv3 in m_singleparams)
+            foreach (KeyValuePair<string, string> kv in m_singleparams)
             {
-                ParseLine(kv3.Key, '_', out keys[k], out names[k]);
-                values[k] = kv3.Value;
+                ParseLine(kv.Key, '_', out keys[k], out names[k]);
+                values[k] = kv.Value;
                 k++;
             }
             i = 0;
             j = 0;
-            foreach (KeyValuePair<string, ArrayList> kv2 in m_multiparams)
+            foreach (KeyValuePair<string, ArrayList> kv in m_multiparams)
             {
-                ArrayList array = kv2.Value;
+                ArrayList array = kv.Value;
                 Boolean bDone = false;
                 for (int t = 0; t < destctrlssub.Length; t++)
                 {
-                    if (kv2.Key == ("g_" + destctrlssub[t]))
+                    if (kv.Key == ("g_" + destctrlssub[t]))
                     {
                         for (int u = 0; u < array.Count; u++)
                         {
@@ -186,7 +186,7 @@ namespace RALDALIA
                 }
                 for (int t = 0; t < recvctrlssub.Length; t++)
                 {
-                    if (kv2.Key == ("g_" + recvctrlssub[t]))
+                    if (kv.Key == ("g_" + recvctrlssub[t]))
                     {
                         for (int u = 0; u < array.Count; u++)
                         {
@@ -205,7 +205,7 @@ namespace RALDALIA
                 {
                     continue;
                 }
-                string key = kv2.Key;
+                string key = kv.Key;
                 string scope;
                 ParseLine(key, '_', out scope, out key);
                 for (int t = 0; t < array.Count; t++)
@@ -993,7 +993,7 @@ namespace RALDALIA
             public int MaxRecvPages { get { return m_folder.GetParamInt(Port, "MaxRecvPages"); } set { m_folder.SetParamInt(Port, "MaxRecvPages", value, false); } }
             public int RingsBeforeAnswer { get { return m_folder.GetParamInt(Port, "RingsBeforeAnswer"); } set { m_folder.SetParamInt(Port, "RingsBeforeAnswer", value, false); } }
             public bool QualifyPWD { get { return m_folder.GetParamBool(Port, "QualifyPWD", "custom/passctrls", ""); } set { m_folder.SetParamBool(Port, "QualifyPWD", value, "custom/passctrls", ""); } }
-            public bool SupportCID { get { string tempstr = m_folder.GetParamStr(Port, "ModemName"); return tempstr == "CONEXANTV3"; } }
+            public bool SupportCID { get { return m_folder.GetParamStr(Port, "ModemName") == "CONEXANTV3"; } }
             public bool CIDType { get { return m_folder.GetParamBool(Port, "CIDType", "FSK", "DTMF"); } set { m_folder.SetParamBool(Port, "CIDType", value, "FSK", "DTMF"); } }
             public bool BatchRecvs { get { return m_folder.GetParamBool(Port, "BatchRecvs", "yes", "no"); } set { m_folder.SetParamBool(Port, "BatchRecvs", value, "yes", "no"); } }
 
