@@ -114,7 +114,7 @@ namespace FaxEditorLib
                         // Delegate equality compares target and method, so a different delegate
                         // instance wrapping the same method still matches; only the first match is
                         // removed.
-                        if (sink.m_OnReadyDelegate != null && ((Delegate)sink.m_OnReadyDelegate).Equals(value))
+                        if (sink.m_OnReadyDelegate != null && sink.m_OnReadyDelegate.Equals(value))
                         {
                             RemoveSink(i, sink, count);
                             // The break is required because the list has just shrunk and count is
@@ -151,7 +151,7 @@ namespace FaxEditorLib
                         _DFaxEditorEvents_SinkHelper sink = (_DFaxEditorEvents_SinkHelper)m_aEventSinkHelpers[i];
                         // Same matching as for OnReady, but applied to the file-ready delegate
                         // slot.
-                        if (sink.m_onFileReadyDelegate != null && ((Delegate)sink.m_onFileReadyDelegate).Equals(value))
+                        if (sink.m_onFileReadyDelegate != null && sink.m_onFileReadyDelegate.Equals(value))
                         {
                             RemoveSink(i, sink, count);
                             break;
@@ -185,7 +185,7 @@ namespace FaxEditorLib
                     {
                         _DFaxEditorEvents_SinkHelper sink = (_DFaxEditorEvents_SinkHelper)m_aEventSinkHelpers[i];
                         // Same matching again, applied to the page-ready delegate slot.
-                        if (sink.m_onPageReadyDelegate != null && ((Delegate)sink.m_onPageReadyDelegate).Equals(value))
+                        if (sink.m_onPageReadyDelegate != null && sink.m_onPageReadyDelegate.Equals(value))
                         {
                             RemoveSink(i, sink, count);
                             break;

@@ -19,7 +19,6 @@ public sealed class _DFaxEditorEvents_SinkHelper : _DFaxEditorEvents
 		if (m_OnReadyDelegate != null)
 		{
 			m_OnReadyDelegate(id);
-			return;
 		}
 	}
 
@@ -28,7 +27,6 @@ public sealed class _DFaxEditorEvents_SinkHelper : _DFaxEditorEvents
 		if (m_onFileReadyDelegate != null)
 		{
 			m_onFileReadyDelegate();
-			return;
 		}
 	}
 
@@ -37,7 +35,6 @@ public sealed class _DFaxEditorEvents_SinkHelper : _DFaxEditorEvents
 		if (m_onPageReadyDelegate != null)
 		{
 			m_onPageReadyDelegate();
-			return;
 		}
 	}
 
