@@ -17,7 +17,7 @@ namespace RALDALIA
 		/// Holds the callback struct handed to the native side, so the delegate inside it stays
 		/// referenced for as long as this instance does.
 		/// </summary>
-		private FaxDllAPI.DLLEVENTS m_DLLEvents;
+		private DLLEVENTS m_DLLEvents;
 
 		private static FaxDllAPI _instance;
 
@@ -26,7 +26,7 @@ namespace RALDALIA
 		[StructLayout(LayoutKind.Sequential, CharSet = CharSet.Unicode)]
 		private struct DLLEVENTS
 		{
-			public FaxDllAPI.DLLFolderChanged FolderChanged;
+			public DLLFolderChanged FolderChanged;
 		}
 
 		/// <summary>
@@ -43,35 +43,35 @@ namespace RALDALIA
 			public int size;
 		}
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIInitW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr APIInitW(string printer);
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIClearW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
 		private static extern void APIClearW();
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIAddServerW", CallingConvention = CallingConvention.Cdecl)]
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
 		private static extern IntPtr APIAddServerW(FolderServer.Account account);
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APIGetLastErrorW", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void APIGetLastErrorW(ref FaxObject.RESULT_STRING result);
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern void APIGetLastErrorW(ref RESULT_STRING result);
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "PrintAttachW", CallingConvention = CallingConvention.Cdecl)]
-		private static extern bool PrintAttachW(string[] file, int count, bool is196, bool isrotate, ref FaxObject.RESULT_STRING result, ref int pages);
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern bool PrintAttachW(string[] file, int count, bool is196, bool isrotate, ref RESULT_STRING result, ref int pages);
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "TIFWriteTextW", CallingConvention = CallingConvention.Cdecl)]
-		private static extern bool TIFWriteTextW(string tiffile, string text, int page, int posx, int posy, FaxDllAPI.FONT_DATA font);
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern bool TIFWriteTextW(string tiffile, string text, int page, int posx, int posy, FONT_DATA font);
 
-		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, EntryPoint = "APISetCallBackW", CallingConvention = CallingConvention.Cdecl)]
-		private static extern void APISetCallBackW(FaxDllAPI.DLLEVENTS events);
+		[DllImport(DLL_FDA, CharSet = CharSet.Unicode, CallingConvention = CallingConvention.Cdecl)]
+		private static extern void APISetCallBackW(DLLEVENTS events);
 
-		private FaxDllAPI(IntPtr ptrFolder) : base(null, ptrFolder, FaxFolder.ETYPE.SERVERS, "服务器列表")
+		private FaxDllAPI(IntPtr ptrFolder) : base(null, ptrFolder, ETYPE.SERVERS, "服务器列表")
 		{
-			this.m_DLLEvents = default(FaxDllAPI.DLLEVENTS);
+			this.m_DLLEvents = default(DLLEVENTS);
 			// The delegate is bound to this instance, so every native notification runs
 			// APIFolderChanged against this object's tree.
-			this.m_DLLEvents.FolderChanged = new FaxDllAPI.DLLFolderChanged(this.APIFolderChanged);
-			FaxDllAPI.APISetCallBackW(this.m_DLLEvents);
-			FaxDllAPI.m_event = FaxEvent.Instance;
+			this.m_DLLEvents.FolderChanged = new DLLFolderChanged(this.APIFolderChanged);
+			APISetCallBackW(this.m_DLLEvents);
+			m_event = FaxEvent.Instance;
 		}
 
 		~FaxDllAPI()
@@ -84,27 +84,27 @@ namespace RALDALIA
 			{
 				// Initialisation runs only while _instance is null, so APIInitW and callback
 				// registration happen once, and every later read returns the same object.
-				if (FaxDllAPI._instance == null)
+				if (_instance == null)
 				{
 					// The pointer returned by APIInitW becomes the folder pointer of this root,
 					// which sits at the top of the server tree.
-					IntPtr ptrFolder = FaxDllAPI.APIInitW("FDAPrinter");
-					FaxDllAPI._instance = new FaxDllAPI(ptrFolder);
+					IntPtr ptrFolder = APIInitW("FDAPrinter");
+					_instance = new FaxDllAPI(ptrFolder);
 				}
-				return FaxDllAPI._instance;
+				return _instance;
 			}
 		}
 
 		public void Clear()
 		{
-			FaxDllAPI.APIClearW();
+			APIClearW();
 		}
 
 		public FolderServer NewServer(FolderServer.Account account)
 		{
 			// Unlike AddChild, the wrapper built here is neither added to Children nor asked for
 			// its status; the caller receives it as it is.
-			IntPtr ptr = FaxDllAPI.APIAddServerW(account);
+			IntPtr ptr = APIAddServerW(account);
 			return new FolderServer(this, ptr);
 		}
 
@@ -113,17 +113,17 @@ namespace RALDALIA
 			// The root's children are always wrapped as FolderServer; the status query runs only
 			// after the folder is already in Children.
 			FolderServer folderServer = new FolderServer(this, pfolder);
-			base.Children.Add(folderServer);
+			Children.Add(folderServer);
 			folderServer.GetStatus(true);
 			return folderServer;
 		}
 
 		public string PrintAttach(string[] attachments, bool is196, bool isrotate, ref int pages)
 		{
-			FaxObject.RESULT_STRING result = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_FILENAME);
+			RESULT_STRING result = new RESULT_STRING(MAX_FILENAME);
 			// The count passed is attachments.Length, so a null array throws before the native
 			// call is made; pages is filled in by the native side.
-			if (FaxDllAPI.PrintAttachW(attachments, attachments.Length, is196, isrotate, ref result, ref pages))
+			if (PrintAttachW(attachments, attachments.Length, is196, isrotate, ref result, ref pages))
 			{
 				return result.buffer;
 			}
@@ -132,16 +132,16 @@ namespace RALDALIA
 			return "";
 		}
 
-		public bool TIFWriteText(string tiffile, string text, int page, int posx, int posy, FaxDllAPI.FONT_DATA font)
+		public bool TIFWriteText(string tiffile, string text, int page, int posx, int posy, FONT_DATA font)
 		{
-			return FaxDllAPI.TIFWriteTextW(tiffile, text, page, posx, posy, font);
+			return TIFWriteTextW(tiffile, text, page, posx, posy, font);
 		}
 
 		public static string GetLastError()
 		{
 			// Static, so it can be called without going through Instance.
-			FaxObject.RESULT_STRING result = new FaxObject.RESULT_STRING(FaxDllAPI.MAX_RESULT);
-			FaxDllAPI.APIGetLastErrorW(ref result);
+			RESULT_STRING result = new RESULT_STRING(MAX_RESULT);
+			APIGetLastErrorW(ref result);
 			return result.buffer;
 		}
 
