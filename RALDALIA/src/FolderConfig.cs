@@ -23,7 +23,7 @@ namespace RALDALIA
 
         static string[] recvctrlssub = { "cidnumber", "cidname", "csid", "reject" };
         static string[] destctrlssub = { "number-user", "number-port", "user-port", "number-passwd" };
-        static string[] mutlikeys = { "ModemGroup", "destctrls", "recvctrls", "passctrls", "EventOutput" };
+        static string[] multikeys = { "ModemGroup", "destctrls", "recvctrls", "passctrls", "EventOutput" };
         void SetMultiValue(string tag, string name, string value)
         {
             string[] words;
@@ -106,15 +106,15 @@ namespace RALDALIA
         {
             CONFIG_DATA data = (CONFIG_DATA)Marshal.PtrToStructure(pdata, typeof(CONFIG_DATA));
             int i;
-            for (i = 0; i < mutlikeys.Length; i++)
+            for (i = 0; i < multikeys.Length; i++)
             {
-                if (data.name.StartsWith(mutlikeys[i] + "_"))
+                if (data.name.StartsWith(multikeys[i] + "_"))
                 {
-                    SetMultiValue(data.tag, mutlikeys[i], data.value);
+                    SetMultiValue(data.tag, multikeys[i], data.value);
                     break;
                 }
             }
-            if (i == mutlikeys.Length)
+            if (i == multikeys.Length)
             {
                 string key = data.tag + "_" + data.name;
                 string value = data.value;
